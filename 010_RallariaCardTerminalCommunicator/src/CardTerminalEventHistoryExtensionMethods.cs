@@ -1,0 +1,34 @@
+namespace Rallaria.CardTerminalCommunicator.Service
+{
+    using System.Linq;
+    using DataContract;
+    using Model;
+
+    public static class CardTerminalEventHistoryExtensionMethods
+    {
+        /// <summary>
+        /// Maps each model event to a contract item in the same order; a null EventHistory makes
+        /// Select throw, and an empty one gives an empty list.
+        /// </summary>
+        public static GetCardTerminalEventHistoryResponse ConvertToGetCardTerminalEventHistoryResponseResponse(this CardTerminalEventHistory cardTerminalStatus)
+        {
+            var getCardTerminalEventHistoryResponse = new GetCardTerminalEventHistoryResponse
+            {
+                Status = cardTerminalStatus.Status,
+                TextOnScreen = cardTerminalStatus.TextOnScreen,
+                EventHistory = cardTerminalStatus.EventHistory
+                .Select(modelItem => new DataContract.EventHistoryItem
+                {
+                    eventTime = modelItem.eventTime,
+                    eventType = modelItem.eventType,
+                    details = modelItem.details,
+                    transactionId = modelItem.transactionId
+                })
+                .ToList(),
+                Success = 1
+            };
+
+            return getCardTerminalEventHistoryResponse;
+        }
+    }
+}
