@@ -175,6 +175,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Base
                         _currentTextOnTerminalDisplay = _currentTextOnTerminalDisplay + System.Environment.NewLine;
                     }
                     _currentTextOnTerminalDisplay = _currentTextOnTerminalDisplay + newText;
+                    _lastAddedText = newText;
                 }
             }
             // Refreshed on every call, even when the text is skipped, so the window is measured

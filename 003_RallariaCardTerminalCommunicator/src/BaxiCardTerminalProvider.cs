@@ -104,7 +104,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
                 _errorNeedToReinitTerminal.ErrorCode = (int)OnError_ErrorCodes.Error_when_sending_message;
                 if (_transaction != null)
                 {
-                    _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.EcrError; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
+                    _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Error; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
                 }
                 // Setting this to null clears _cardTerminal through the ref parameter. Both flags
                 // go back to true, so the failure is reported as an answer and a later attempt is
@@ -182,11 +182,11 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
             // Only called for results 0 and 2, so any non-zero value here is a rejection.
             if (args.Result == 0/*if Financial transaction OK, accumulator updated*/)
             {
-                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.NormalCompleted; 
+                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded; 
             }
             else
             {
-                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.ReceivedNotOkFromTerminal;
+                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Failed;
             }
                         
             _transaction.ReferenceNumber = args.StanAuth; //Or args.StanGw=Unique reference number for MOSS B2 and GW transactions
@@ -323,7 +323,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
                 _errorNeedToReinitTerminal.ErrorCode = (int)OnError_ErrorCodes.Error_when_sending_message;
                 if (_transaction != null)
                 {
-                    _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.EcrError; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
+                    _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Error; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
                 }
                 _terminalAnswer = true;
                 _terminalReady = true;
@@ -389,7 +389,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
             // Every error marks the running transaction as EcrError, whatever the code.
             if (_transaction != null)
             {
-                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.EcrError; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
+                _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Error; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
                 _transaction.ErrorCode = args.ErrorCode;
             }
 
@@ -452,14 +452,14 @@ args.AccumulatorUpdate.ToString(), args.AcquirerMerchantID, args.AED, args.AID, 
         {
             Log.InfoFormat("Transaction result set to cancelled.");
             if (_transaction == null) return;
-            _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.EcrCancelled; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
+            _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Cancel; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
         }
 
         private void SetTransactionResultAsUknown()
         {
             Log.InfoFormat("Transaction result set to unknown.");
             if (_transaction == null) return;
-            _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.UnknownResult; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
+            _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Uknown; //00=Purchase refused, 01=Purchase Approved, 02=Transaction is annulated, 03=Transaction is aborted due to technical error  04=Transaction result not known
         }
 
         public void OnPrintText(object sender, PrintTextEventArgs args)

@@ -110,7 +110,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         /// </summary>
         private string GetValueFromIniFile(string key, string defaultValue = "", bool createDefaultValueFromGuid = false)
         {
-            var iniFileResult = IniFile.GetValueRaw(key, "=", CardTerminalType.Connect2T);
+            var iniFileResult = IniFile.GetValueRaw(key, "=", CardTerminalType.CONNECT2T);
             if (!iniFileResult.Exist)
             {
                 if (createDefaultValueFromGuid)
@@ -118,7 +118,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                     defaultValue = Guid.NewGuid().ToString();
                 }
 
-                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.Connect2T);
+                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.CONNECT2T);
                 return defaultValue;
             }
             return iniFileResult.Value;
@@ -392,7 +392,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 errorCode = 8; // TransactionErrorCode.NoConnectionToTerminal;
             }           
             
-            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, errorCode, "", CardTerminalTransaction.TerminalTransactionResult.Failure);
+            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, errorCode, "", CardTerminalTransaction.TerminalTransactionResult.Error);
 
             InternalSetResult(response);
         }
@@ -403,7 +403,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         /// </summary>
         private static CardTerminalTransaction.TransactionType GetTransactionTypeFromParameter(Response parameter)
         {
-            var transType = CardTerminalTransaction.TransactionType.Sale;
+            var transType = CardTerminalTransaction.TransactionType.Purchase;
             if (parameter.GetMessageType == "RefundRequest")
             {
                 transType = CardTerminalTransaction.TransactionType.Refund;
@@ -455,7 +455,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 }
 
                 var transactionType = GetTransactionTypeFromParameter(parameter);
-                var response = CreateEmptyTransaction("0", 0, DateTime.Now, transactionType, errorCode, "", CardTerminalTransaction.TerminalTransactionResult.Failure);
+                var response = CreateEmptyTransaction("0", 0, DateTime.Now, transactionType, errorCode, "", CardTerminalTransaction.TerminalTransactionResult.Error);
 
                 InternalSetResult(response);
             }
@@ -513,7 +513,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             {
                 // Cancelled and declined settles are reported with type Sale. ExecuteTransaction
                 // overwrites Type with the requested type before returning.
-                var transType = CardTerminalTransaction.TransactionType.Sale;
+                var transType = CardTerminalTransaction.TransactionType.Purchase;
                 switch (transactionResult)
                 {
                     case TransactionResult.Cancelled:
@@ -541,14 +541,14 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 // response.
                 if (transactionResult == TransactionResult.Cancelled)
                 {
-                    SetCanceledResult(CardTerminalTransaction.TransactionType.Sale, merchantReceiptData: _merchantReceiptData,
+                    SetCanceledResult(CardTerminalTransaction.TransactionType.Purchase, merchantReceiptData: _merchantReceiptData,
                         cardHolderReceiptData: _cardHolderReceiptData);
                 }
                 return;
             }
             else if (type == "SaleResponse")
             {
-                var transType = CardTerminalTransaction.TransactionType.Sale;
+                var transType = CardTerminalTransaction.TransactionType.Purchase;
                 switch (transactionResult)
                 {
                     case TransactionResult.Cancelled:
@@ -630,7 +630,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 
         private void SetCanceledResult(CardTerminalTransaction.TransactionType transType, string merchantReceiptData = null, string cardHolderReceiptData = null)
         {
-            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, 0, "", CardTerminalTransaction.TerminalTransactionResult.Canceled);
+            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, 0, "", CardTerminalTransaction.TerminalTransactionResult.Cancel);
             response.MerchantReceiptData = merchantReceiptData;
             response.CardHolderReceiptData = cardHolderReceiptData;
             InternalSetResult(response);
@@ -638,7 +638,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 
         private void SetDeclinedResult(CardTerminalTransaction.TransactionType transType, string merchantReceiptData = null, string cardHolderReceiptData = null)
         {
-            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, 0, "", CardTerminalTransaction.TerminalTransactionResult.Declined);
+            var response = CreateEmptyTransaction("0", 0, DateTime.Now, transType, 0, "", CardTerminalTransaction.TerminalTransactionResult.Failed);
             response.MerchantReceiptData = merchantReceiptData;
             response.CardHolderReceiptData = cardHolderReceiptData;
             InternalSetResult(response);
@@ -715,7 +715,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         {
             var lastValidCallDateTime = DateTime.MinValue;
 
-            var result = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, "=", CardTerminalType.Connect2T);
+            var result = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, "=", CardTerminalType.CONNECT2T);
             // A missing or unparseable value is replaced in the file by MinValue and MinValue is
             // returned. Any createdAt then passes the check until a transaction completes.
             // TryParse uses the current culture, while the value is written with sv-SE.
@@ -747,7 +747,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         /// result.
         /// </summary>
         private CardTerminalTransaction CreateEmptyTransaction(string transactionId, int amount, DateTime createdAt, CardTerminalTransaction.TransactionType transactionType, int errorCode, string message,
-            CardTerminalTransaction.TerminalTransactionResult transactionResult = CardTerminalTransaction.TerminalTransactionResult.Failure)
+            CardTerminalTransaction.TerminalTransactionResult transactionResult = CardTerminalTransaction.TerminalTransactionResult.Error)
         {
             var response = new CardTerminalTransaction
             {
@@ -779,7 +779,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         /// </summary>
         private string GetValueFromFile(string key, string defaultValue = "", bool createDefaultValueFromGuid = false)
         {
-            var iniFileResult = IniFile.GetValueRaw(key, "=", CardTerminalType.Connect2T);
+            var iniFileResult = IniFile.GetValueRaw(key, "=", CardTerminalType.CONNECT2T);
             if (!iniFileResult.Exist)
             {
                 if (createDefaultValueFromGuid)
@@ -787,7 +787,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                     defaultValue = Guid.NewGuid().ToString();
                 }
 
-                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.Connect2T);
+                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.CONNECT2T);
                 return defaultValue;
             }
             return iniFileResult.Value;
@@ -819,7 +819,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             // including the early returns.
             if (_inTransaction)
             {
-                return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.TransactionIsOngoing, "Ongoing Transaction", CardTerminalTransaction.TerminalTransactionResult.Failure);
+                return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.TransactionIsOngoing, "Ongoing Transaction", CardTerminalTransaction.TerminalTransactionResult.Error);
             }
 
             _inTransaction = true;
@@ -836,7 +836,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                     if (!terminalReady)
                     {
                         return CreateEmptyTransaction("0", 0, DateTime.Now, transactionType,
-                            errorCode, exString, CardTerminalTransaction.TerminalTransactionResult.Failure);
+                            errorCode, exString, CardTerminalTransaction.TerminalTransactionResult.Error);
                     }
                 }
 
@@ -869,7 +869,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                     Log.ErrorFormat(warnString);
                     _lastOnLocalModeEvent = DateTime.Now;
 
-                    return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.HashInvalid, warnString, CardTerminalTransaction.TerminalTransactionResult.Failure);
+                    return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.HashInvalid, warnString, CardTerminalTransaction.TerminalTransactionResult.Error);
                 }                
 
                 Log.Info("Getting hash keys from configuration file.");
@@ -890,7 +890,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                     Log.ErrorFormat("Failed to validate hash. Date: {0}", dateFormated);
                     _lastOnLocalModeEvent = DateTime.Now;
 
-                    return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.HashInvalid, "Hash value is invalid.", CardTerminalTransaction.TerminalTransactionResult.Failure);
+                    return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.HashInvalid, "Hash value is invalid.", CardTerminalTransaction.TerminalTransactionResult.Error);
                 }
 
                 //Start processing transaction.
@@ -900,7 +900,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 
                 switch (transactionType)
                 {
-                    case CardTerminalTransaction.TransactionType.Sale:
+                    case CardTerminalTransaction.TransactionType.Purchase:
                         // amount is sent unchanged as BaseAmount. Results carry it back as
                         // AmountInOre.
                         var saleRequest = new SaleRequest
@@ -916,7 +916,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                         _lastOnLocalModeEvent = DateTime.Now;
                         break;
 
-                    case CardTerminalTransaction.TransactionType.ManualPanSale:
+                    case CardTerminalTransaction.TransactionType.PurchaseWithManualEntryOfPan:
 
                         // Differs from the plain sale only by EntryOption 'T'.
                         var saleRequestMpan = new SaleRequest
@@ -948,7 +948,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                         _lastOnLocalModeEvent = DateTime.Now;
                         break;
 
-                    case CardTerminalTransaction.TransactionType.ManualPanRefund:
+                    case CardTerminalTransaction.TransactionType.RefundWithManualEntryOfPan:
 
                         // Differs from the plain refund only by EntryOption 'T'.
                         var refundRequestMpan = new RefundRequest()
@@ -1016,7 +1016,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             {
                 _inTransaction = false;
             }
-            return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.UnexpectedError, "Unexpected error", CardTerminalTransaction.TerminalTransactionResult.Failure);
+            return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.UnexpectedError, "Unexpected error", CardTerminalTransaction.TerminalTransactionResult.Error);
         }
 
         private new void UpdateText(string newText, bool clearPreviousText = false)
@@ -1106,7 +1106,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 SpdhResponseCode = transactionResponse.SPDHResponseCode,
                 ReceiptNumber = transactionResponse.InternalReference,
                 PinUsed = VerificationMessageUsingPin(transactionResponse.VerificationMethod),
-                TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Success
+                TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded
             };
 
             return transactionResult;

@@ -1,11 +1,7 @@
 using Bambora.Connect2T;
-using Bambora.Connect2T.Tasks;
-using Bambora.Connect2T.Tasks.Data;
 using Rallaria.CardTerminalCommunicator.CardTerminalProvider.Base;
 using Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t.ResultCodes;
 using Rallaria.CardTerminalCommunicator.Constants;
-using Rallaria.CardTerminalCommunicator.Model.TransactionResult;
-using Rallaria.CardTerminalCommunicator.UpdateHelper.Model.Primitives;
 
 namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 {

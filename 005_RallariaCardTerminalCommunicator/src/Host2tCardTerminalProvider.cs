@@ -168,7 +168,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             }
 
             // A missing or empty terminal id falls back to the same id used when probing ports.
-            string terminalId = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameTerminalId, "=", CardTerminalType.Host2t);
+            string terminalId = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameTerminalId, "=", CardTerminalType.HOST2T);
             if (string.IsNullOrEmpty(terminalId))
             {
                 terminalId = "12345678";
@@ -245,7 +245,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
 
         private string GetValueFromFile(string key, string defaultValue = "", bool createDefaultValueFromGuid = false)
         {
-            var readValueResult = IniFile.GetValueRaw(key, "=", CardTerminalType.Host2t);
+            var readValueResult = IniFile.GetValueRaw(key, "=", CardTerminalType.HOST2T);
 
             // A missing key is written back with its default, so the file gains the key on first
             // read. A key that exists with an empty value is returned as empty.
@@ -255,7 +255,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 {
                     defaultValue = Guid.NewGuid().ToString();
                 }
-                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.Host2t);
+                IniFile.SetValue(key, defaultValue, "=", CardTerminalType.HOST2T);
                 return defaultValue;
             }
             return readValueResult.Value;
@@ -462,7 +462,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
 
                 switch (transactionType)
                 {
-                    case CardTerminalTransaction.TransactionType.Sale:                        
+                    case CardTerminalTransaction.TransactionType.Purchase:                        
                         transaction = ExecuteSale(transactionId, amount);
                         _lastOnLocalModeEvent = DateTime.Now;
                         break;
@@ -532,7 +532,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
         private DateTime GetLastValidCallDateTime()
         {
             var lastValidCallDateTime = DateTime.MinValue;
-            var readValueResult = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, "=", CardTerminalType.Host2t);
+            var readValueResult = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, "=", CardTerminalType.HOST2T);
 
             if (!readValueResult.Exist)
             {
@@ -558,7 +558,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
         private void SetLastValidCallDateTime(DateTime validCallDateTime)
         {
             var customCulture = new System.Globalization.CultureInfo("sv-SE");
-            IniFile.SetValue(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, validCallDateTime.ToString(customCulture), "=", CardTerminalType.Host2t);
+            IniFile.SetValue(ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime, validCallDateTime.ToString(customCulture), "=", CardTerminalType.HOST2T);
         }
 
         private CardTerminalTransaction ExecuteSettle()
@@ -673,13 +673,13 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
         private string GetTerminalPassword()
         {
             string password;
-            var readValueResult = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNamePassword, "=", CardTerminalType.Host2t);
+            var readValueResult = IniFile.GetValueRaw(ConfigurationHost2tConstants.PropertyNamePassword, "=", CardTerminalType.HOST2T);
 
             // A missing password key is written back to the file with the default value.
             if (!readValueResult.Exist)
             {
                 password = "2020";
-                IniFile.SetValue(ConfigurationHost2tConstants.PropertyNamePassword, password, "=", CardTerminalType.Host2t);
+                IniFile.SetValue(ConfigurationHost2tConstants.PropertyNamePassword, password, "=", CardTerminalType.HOST2T);
             }
             else
             {
@@ -734,7 +734,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             CardTerminalTransaction transactionResult = CreateEmptyTransaction("0", 0, DateTime.Now,
                                                 CardTerminalTransaction.TransactionType.Settle,
                                                 0, "");
-            transactionResult.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Approved;
+            transactionResult.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded;
             transactionResult.ResponseCode = settleResult.ResponseCode;
             // The settled amount is taken from the terminal's settle result.
             transactionResult.AmountInOre = settleResult.Amount;
@@ -792,11 +792,11 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             // be null, since ToUpper is called on it.
             if (responseCode.ToUpper().Equals(_transactionResultApproved))
             {
-                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Approved;
+                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded;
             }
             else if (responseCode.ToUpper().Equals(_cancelledTransactionCode))
             {
-                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Cancelled;
+                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Cancel;
             }
             else if(responseCode.ToUpper().StartsWith(_errorCodePrefix))
             {
@@ -850,7 +850,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             }
             else
             {
-                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Unknown;
+                transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Uknown;
             }
             // Stored as received, not upper-cased.
             transaction.ResponseCode = responseCode;

@@ -39,13 +39,13 @@ namespace Rallaria.CardTerminalCommunicator.HardwareHelper
         private static FindPortReply GetSerialPortHost2t()
         {
             string[] ports = SerialPort.GetPortNames();
-            Host2T.T4220 terminal = null;
+            T4220 terminal = null;
             StatusResult result;
             StatusArguments arguments;
 
             foreach (var port in ports)
             {
-                terminal = new Host2T.T4220();
+                terminal = new T4220();
                 terminal.Id = "12345678";
                 terminal.PortName = port;
                 terminal.BaudRate = 19200;

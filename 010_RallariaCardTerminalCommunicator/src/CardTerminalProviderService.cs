@@ -32,15 +32,15 @@ namespace Rallaria.CardTerminalCommunicator.Service
 
             var terminalType = Terminal.GetTerminalProviderType();
 
-            // Only Swedbank and Nets are mapped; any other terminal type leaves the provider null,
+            // Only HOST2T and CONNECT2T are mapped; any other terminal type leaves the provider null,
             // and every instance call below then throws a NullReferenceException.
             switch (terminalType)
             {
-                case (CardTerminalType.Swedbank):
+                case (CardTerminalType.HOST2T):
                     _cardTerminalProvider = Host2tCardTerminalProvider.GetSingleton();
                     break;
 
-                case (CardTerminalType.Nets):
+                case (CardTerminalType.CONNECT2T):
                     _cardTerminalProvider = Connect2TCardTerminalProvider.GetSingleton();
                     break;
             }
@@ -56,11 +56,11 @@ namespace Rallaria.CardTerminalCommunicator.Service
 
             switch (terminalType)
             {
-                case (CardTerminalType.Swedbank):
+                case (CardTerminalType.HOST2T):
                     Host2tCardTerminalProvider.GetSingleton().CloseConnection(newComPort);
                     break;
 
-                case (CardTerminalType.Nets):
+                case (CardTerminalType.CONNECT2T):
                     Connect2TCardTerminalProvider.GetSingleton().CloseConnection(newComPort);
                     break;
             }

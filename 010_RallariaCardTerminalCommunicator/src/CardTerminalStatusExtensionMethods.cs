@@ -20,7 +20,7 @@ namespace Rallaria.CardTerminalCommunicator.Service
                 BankAuthorizationCodeRequired = cardTerminalStatus.BankAuthorizationCodeRequired,
                 PrintReceipt = cardTerminalStatus.PrintReceipt,
                 ReceiptUrl = cardTerminalStatus.ReceiptUrl,
-                ErrorOccurrence = new ErrorItem
+                ErrorOccurrence = new DataContract.ErrorItem
                 {
                     ErrorCode = cardTerminalStatus.ErrorOccurrence.ErrorCode,
                     ErrorTime = cardTerminalStatus.ErrorOccurrence.ErrorTime,

@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Bambora.Connect2T;
+using Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t;
+using Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t.ResultCodes;
+using Rallaria.CardTerminalCommunicator.Model;
+using Xunit;
+using static Rallaria.CardTerminalCommunicator.Model.CardTerminalTransaction;
+
+namespace Rallaria.CardTerminalCommunicator.Tests
+{
+    public class Connect2TProviderTests
+    {
+        private readonly Connect2TCardTerminalProvider _provider;
+
+        public Connect2TProviderTests()
+        {
+            Terminals.Prepare();
+            _provider = Connect2TCardTerminalProvider.GetSingleton();
+            // Mono lists no COMn ports, and the provider only connects on those, so it is handed its
+            // stand-in connection here, wired to its own callbacks as ConnectToTerminal wires them.
+            MessageReceivedHandler Handler(string name) =>
+                (MessageReceivedHandler)Delegate.CreateDelegate(typeof(MessageReceivedHandler), _provider, name);
+            var connection = new Connection(1, 115200, Handler("ResponseReceived"), Handler("ErrorReceived"), Handler("InternetMessage"));
+            typeof(Connect2TCardTerminalProvider).GetField("_cardTerminal", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(_provider, connection);
+        }
+
+        private CardTerminalTransaction Run(TransactionType type = TransactionType.Purchase)
+        {
+            var createdAt = DateTime.Now;
+            return _provider.ExecuteTransaction("c1", 4200, createdAt, type, Terminals.HashOf(createdAt), null);
+        }
+
+        [Fact]
+        public void PurchaseIsApprovedWithBothReceipts()
+        {
+            var transaction = Run();
+
+            Assert.Equal(TerminalTransactionResult.Succeeded, transaction.TransactionResult);
+            Assert.Equal(4200, transaction.AmountInOre);
+            Assert.StartsWith("#ESC#KVITTO BUTIK", transaction.MerchantReceiptData);
+            Assert.StartsWith("#ESC#KVITTO KUND", transaction.CardHolderReceiptData);
+        }
+
+        [Fact]
+        public void DeclineAndUnsuccessfulResultCodeAreNotApproved()
+        {
+            Connection.NextTransactionResult = (int)TransactionResult.Declined;
+            var declined = Run();
+            Connection.NextResult = (int)Connect2TResultCodes.TerminalBusy;
+            var busy = Run();
+
+            Assert.Equal(TerminalTransactionResult.Failed, declined.TransactionResult);
+            Assert.Equal(TerminalTransactionResult.Error, busy.TransactionResult);
+            Assert.Equal(7101, busy.ErrorCode);
+        }
+
+        [Fact]
+        public void CancelDuringPurchaseEndsItCancelled()
+        {
+            Connection.DialogPause = TimeSpan.FromSeconds(5);
+            try
+            {
+                var seen = _provider.GetEventHistory().EventHistory.Count;
+                var purchase = Task.Run(() => Run());
+                Terminals.WaitFor(() => _provider.GetEventHistory().EventHistory.Skip(seen).Any(e => e.eventType == "DialogRequest"));
+
+                _provider.CancelTransaction();
+
+                Assert.Equal(TerminalTransactionResult.Cancel, purchase.Result.TransactionResult);
+            }
+            finally
+            {
+                Connection.DialogPause = TimeSpan.Zero;
+            }
+        }
+    }
+}

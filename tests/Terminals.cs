@@ -1,0 +1,56 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Threading;
+using Rallaria.CardTerminalCommunicator.UpdateHelper;
+using Rallaria.Encryption;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Rallaria.CardTerminalCommunicator.Tests
+{
+    /// <summary>
+    /// The providers are process-wide singletons that read their ini files in the output folder, so
+    /// every test prepares the same settings there before it reaches them.
+    /// </summary>
+    internal static class Terminals
+    {
+        public const string Key1 = "k1";
+        public const string Key2 = "k2";
+
+        static Terminals()
+        {
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            foreach (var file in new[] { "host2t.ini", "connect2t.ini" })
+            {
+                SettingsHelper.UpdateSetting(file, "Key1", Key1, "=");
+                SettingsHelper.UpdateSetting(file, "Key2", Key2, "=");
+            }
+            // COM1 never exists here, and the provider waits three times this before it searches.
+            SettingsHelper.UpdateSetting("host2t.ini", "SecondsToWaitForNextPortExistsControl", "0", "=");
+            Samport.Position.Terminal.PromptPause = TimeSpan.Zero;
+            Bambora.Connect2T.Connection.DialogPause = TimeSpan.Zero;
+        }
+
+        public static void Prepare()
+        {
+        }
+
+        /// <summary>The hash that a till sends: createdAt written in the sv-SE culture, hashed with both keys.</summary>
+        public static string HashOf(DateTime createdAt)
+        {
+            return Hash.GetValidHash(createdAt.ToString(new CultureInfo("sv-SE")), Key1, Key2);
+        }
+
+        public static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < until)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.True(condition());
+        }
+    }
+}
