@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Bambora.Connect2T;
@@ -63,9 +62,10 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             Connection.DialogPause = TimeSpan.FromSeconds(5);
             try
             {
-                var seen = _provider.GetEventHistory().EventHistory.Count;
+                var before = _provider.GetStatus().LastNewTransaction;
                 var purchase = Task.Run(() => Run());
-                Terminals.WaitFor(() => _provider.GetEventHistory().EventHistory.Skip(seen).Any(e => e.eventType == "DialogRequest"));
+                // Set once the sale request is sent, so the terminal takes the cancel from then on.
+                Terminals.WaitFor(() => _provider.GetStatus().LastNewTransaction > before);
 
                 _provider.CancelTransaction();
 

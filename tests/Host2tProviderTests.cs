@@ -55,8 +55,13 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             Terminal.PromptPause = TimeSpan.FromSeconds(5);
             try
             {
+                var before = _provider.GetStatus().LastNewTransaction;
                 var purchase = Task.Run(() => Run(TransactionType.Purchase));
-                Terminals.WaitFor(() => _provider.GetEventHistory().EventHistory.Last().details == "Dra/sätt i kort");
+                Terminals.WaitFor(() =>
+                {
+                    var status = _provider.GetStatus();
+                    return status.LastNewTransaction > before && (status.TextOnScreen ?? "").Contains("Dra/sätt i kort");
+                });
 
                 Assert.True(_provider.CancelTransaction());
                 Assert.Equal(TerminalTransactionResult.Cancel, purchase.Result.TransactionResult);
