@@ -48,7 +48,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         private readonly ICardTerminalProviderService _cashier =
             new ChannelFactory<ICardTerminalProviderService>(new BasicHttpBinding(), ServiceHostFixture.CashierAddress).CreateChannel();
 
-        private ExecuteTransactionResponse Run(int type, int amount)
+        internal ExecuteTransactionResponse Run(int type, int amount)
         {
             var createdAt = DateTime.Now;
             return _service.ExecuteTransaction("s1", amount, createdAt, type, Terminals.HashOf(createdAt), null);

@@ -231,10 +231,10 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
             switch (_cardTerminalType)
             {
-                case CardTerminalType.Host2t:
+                case CardTerminalType.HOST2T:
                     serviceSettingKey = "WindowsServiceSettingsFileNameHost2t";
                     break;
-                case CardTerminalType.Connect2t:
+                case CardTerminalType.CONNECT2T:
                     serviceSettingKey = "WindowsServiceSettingsFileNameCONNECT2T";
                     break;
                 default:
@@ -259,7 +259,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
             _cardTerminalType = Terminal.GetTerminalProviderType(directoryPath);
 
-            if (_cardTerminalType == CardTerminalType.Host2t)
+            if (_cardTerminalType == CardTerminalType.HOST2T)
             {
                 serviceSettingKey = "WindowsServiceSettingsFileNameHost2t";
             }
@@ -459,7 +459,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
         private ReadSettingReply GetCurrentPortSetting()
         {
-            return IniFile.GetValueRaw("ComPort", "=", CardTerminalType.Connect2t);
+            return IniFile.GetValueRaw("ComPort", "=", CardTerminalType.CONNECT2T);
         }
 
         private void SetCancelButtonEnabled(bool enabled)
@@ -511,9 +511,9 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             }
         }
 
-        private CtcServiceReference.GetCardTerminalEventHistoryResponse GetCardTerminalEventHistory()
+        private DataContract.GetCardTerminalEventHistoryResponse GetCardTerminalEventHistory()
         {
-            CtcServiceReference.GetCardTerminalEventHistoryResponse response = null;
+            DataContract.GetCardTerminalEventHistoryResponse response = null;
 
             try
             {
@@ -548,7 +548,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                         break;
                     }
 
-                    CtcServiceReference.GetCardTerminalStatusResponse response;
+                    DataContract.GetCardTerminalStatusResponse response;
 
                     try
                     {
@@ -905,7 +905,12 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
         }
         private void notifyIcon_MouseClick(object sender, MouseEventArgs e)
         {
-            ShowWindow(true);
+            // The right button opens the tray menu; Mono reports its click after the menu closes,
+            // where showing the window would undo Minimera.
+            if (e.Button != MouseButtons.Right)
+            {
+                ShowWindow(true);
+            }
         }
         private void menuItemShow_Click(object Sender, EventArgs e)
         {
@@ -1422,8 +1427,8 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                 return;
             }
 
-            string hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.Connect2t);
-            string hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.Connect2t);
+            string hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.CONNECT2T);
+            string hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.CONNECT2T);
             try
             {
                 var now = DateTime.Now;
@@ -1491,14 +1496,14 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
         private string GetValueFromFile(string key, string defaultValue = "", bool createDefaultValueFromGuid = false)
         {
-            var value = IniFile.GetValueRaw(key, BaxiSettingsSeparator, CardTerminalType.Connect2t);
+            var value = IniFile.GetValueRaw(key, BaxiSettingsSeparator, CardTerminalType.CONNECT2T);
             if (!value.Exist)
             {
                 if (createDefaultValueFromGuid)
                 {
                     defaultValue = Guid.NewGuid().ToString();
                 }
-                IniFile.SetValue(key, defaultValue, BaxiSettingsSeparator, CardTerminalType.Connect2t);
+                IniFile.SetValue(key, defaultValue, BaxiSettingsSeparator, CardTerminalType.CONNECT2T);
                 return defaultValue;
             }
             return value.Value;

@@ -8,47 +8,47 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceRe
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalProviderInfo", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalProviderInfoResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.GetCardTerminalProviderInfoResponse GetCardTerminalProviderInfo();
+        Rallaria.CardTerminalCommunicator.DataContract.GetCardTerminalProviderInfoResponse GetCardTerminalProviderInfo();
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Execut" +
             "eTransaction", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Execut" +
             "eTransactionResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.ExecuteTransactionResponse ExecuteTransaction(string transactionId, int amount, System.DateTime createdAt, int transactionTypeAsInt, string hash);
+        Rallaria.CardTerminalCommunicator.DataContract.ExecuteTransactionResponse ExecuteTransaction(string transactionId, int amount, System.DateTime createdAt, int transactionTypeAsInt, string hash);
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalStatus", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalStatusResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.GetCardTerminalStatusResponse GetCardTerminalStatus();
+        Rallaria.CardTerminalCommunicator.DataContract.GetCardTerminalStatusResponse GetCardTerminalStatus();
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalEventHistory", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetC" +
             "ardTerminalEventHistoryResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.GetCardTerminalEventHistoryResponse GetCardTerminalEventHistory();
+        Rallaria.CardTerminalCommunicator.DataContract.GetCardTerminalEventHistoryResponse GetCardTerminalEventHistory();
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Close" +
             "Connection", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Close" +
             "ConnectionResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.CloseConnectionResponse CloseConnection(bool newComPort);
+        Rallaria.CardTerminalCommunicator.DataContract.CloseConnectionResponse CloseConnection(bool newComPort);
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Cance" +
             "lTransaction", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Cance" +
             "lTransactionResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.CancelTransactionResponse CancelTransaction();
+        Rallaria.CardTerminalCommunicator.DataContract.CancelTransactionResponse CancelTransaction();
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/SetBa" +
             "nkAuthorizationCode", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/SetBa" +
             "nkAuthorizationCodeResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.SetBankAuthorizationCodeResponse SetBankAuthorizationCode(string bankAuthorizationCode);
+        Rallaria.CardTerminalCommunicator.DataContract.SetBankAuthorizationCodeResponse SetBankAuthorizationCode(string bankAuthorizationCode);
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetCu" +
             "rrentSerialPort", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/GetCu" +
             "rrentSerialPortResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.GetCurrentSerialPortResponse GetCurrentSerialPort();
+        Rallaria.CardTerminalCommunicator.DataContract.GetCurrentSerialPortResponse GetCurrentSerialPort();
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Updat" +
             "eProviderSetting", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Updat" +
             "eProviderSettingResponse")]
-        Rallaria.CardTerminalCommunicator.WindowsFormsApplication.CtcServiceReference.UpdateSettingResponse UpdateProviderSetting(string settingsFilePath, string property, string value, string propertyValueSeparator);
+        Rallaria.CardTerminalCommunicator.DataContract.UpdateSettingResponse UpdateProviderSetting(string settingsFilePath, string property, string value, string propertyValueSeparator);
         
         [System.ServiceModel.OperationContractAttribute(Action="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Print" +
             "Receipt", ReplyAction="Rallaria.CardTerminalCommunicator.Contracts/ICardTerminalProviderService/Print" +
