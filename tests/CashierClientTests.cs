@@ -28,8 +28,8 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         {
             // The README starts the window with LANG=sv_SE.UTF-8.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
-            var hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.CONNECT2T);
-            var hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.CONNECT2T);
+            var hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.HOST2T);
+            var hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.HOST2T);
             var now = DateTime.Now;
             return _client.ExecuteTransaction("0", 0, now, 3, Hash.GetValidHash(now.ToString(), hashKey1, hashKey2)).TransactionResultAsInt;
         }

@@ -48,7 +48,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             var until = DateTime.Now.AddSeconds(10);
             while (!condition() && DateTime.Now < until)
             {
-                Thread.Sleep(20);
+                Thread.Sleep(200);
             }
             Assert.True(condition());
         }

@@ -136,7 +136,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             this.checkBoxAlwaysOnTop.Size = new System.Drawing.Size(200, 17);
             this.checkBoxAlwaysOnTop.TabIndex = 10;
             this.checkBoxAlwaysOnTop.Text = "Alltid överst";
-            this.checkBoxAlwaysOnTop.CheckedChanged += new System.EventHandler(this.checkBoxSettings_CheckedChanged);
+            this.checkBoxAlwaysOnTop.CheckedChanged += new System.EventHandler(this.checkBoxAlwaysOnTop_CheckedChanged);
             // 
             // checkBoxMinimizeAfterTransaction
             // 
@@ -146,7 +146,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             this.checkBoxMinimizeAfterTransaction.Size = new System.Drawing.Size(250, 17);
             this.checkBoxMinimizeAfterTransaction.TabIndex = 11;
             this.checkBoxMinimizeAfterTransaction.Text = "Minimera efter transaktion";
-            this.checkBoxMinimizeAfterTransaction.CheckedChanged += new System.EventHandler(this.checkBoxSettings_CheckedChanged);
+            this.checkBoxMinimizeAfterTransaction.CheckedChanged += new System.EventHandler(this.checkBoxMinimizeAfterTransaction_CheckedChanged);
             // 
             // labelEventHistory
             // 

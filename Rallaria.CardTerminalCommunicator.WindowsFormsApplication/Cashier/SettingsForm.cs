@@ -137,12 +137,17 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             return true;
         }
 
-        private void checkBoxSettings_CheckedChanged(object sender, EventArgs e)
+        private void checkBoxAlwaysOnTop_CheckedChanged(object sender, EventArgs e)
         {
             Properties.Settings.Default.AlwaysOnTop = checkBoxAlwaysOnTop.Checked;
-            Properties.Settings.Default.MinimizeAfterTransaction = checkBoxMinimizeAfterTransaction.Checked;
             Properties.Settings.Default.Save();
             _updateTopMost();
+        }
+
+        private void checkBoxMinimizeAfterTransaction_CheckedChanged(object sender, EventArgs e)
+        {
+            Properties.Settings.Default.MinimizeAfterTransaction = checkBoxMinimizeAfterTransaction.Checked;
+            Properties.Settings.Default.Save();
         }
 
         private void buttonClose_Click(object sender, EventArgs e)

@@ -459,7 +459,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
         private ReadSettingReply GetCurrentPortSetting()
         {
-            return IniFile.GetValueRaw("ComPort", "=", CardTerminalType.CONNECT2T);
+            return IniFile.GetValueRaw("ComPort", "=", _cardTerminalType);
         }
 
         private void SetCancelButtonEnabled(bool enabled)
@@ -1427,8 +1427,8 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                 return;
             }
 
-            string hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.CONNECT2T);
-            string hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.CONNECT2T);
+            string hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", _cardTerminalType);
+            string hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", _cardTerminalType);
             try
             {
                 var now = DateTime.Now;
