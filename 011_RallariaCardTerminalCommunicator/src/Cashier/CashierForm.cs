@@ -329,6 +329,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
         {
             try
             {
+                FirstExecutionAfterUpdate();
                 UpdateIfFailed();
             }
             catch (EndpointNotFoundException)
@@ -646,7 +647,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
                     //Is the card terminal status the same? If yes, do nothing. If not, update.
 
-                    if (response.Status != status)
+                    if (response.TextOnScreen != status)
                     {
                         if (labelStatus.InvokeRequired)
                         {
