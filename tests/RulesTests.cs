@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using BBS.BAXI;
 using Rallaria.CardTerminalCommunicator.CardTerminalProvider.Base;
+using Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider;
 using Rallaria.CardTerminalCommunicator.Constants;
 using Rallaria.CardTerminalCommunicator.HardwareHelper;
 using Rallaria.CardTerminalCommunicator.Model;
@@ -99,6 +102,34 @@ namespace Rallaria.CardTerminalCommunicator.Tests
 
             File.WriteAllText(file, "CardTerminalType=Nets");
             Assert.Throws<Exception>(() => Terminal.GetTerminalProviderType(folder));
+        }
+    
+        [Fact]
+        public void PortSearchFindsTheTerminalAndReadsTheNumberOffThePortName()
+        {
+            var reply = SerialPortHelper.GetSerialPort(CardTerminalType.HOST2T, 0);
+
+            Assert.True(reply.Found);
+            Assert.Equal(SerialPortHelper.GetPortNumber(System.IO.Ports.SerialPort.GetPortNames().First()), reply.PortNumber);
+            Assert.Equal(12, SerialPortHelper.GetPortNumber("COM12"));
+            Assert.Null(SerialPortHelper.GetPortNumber("COM"));
+            Assert.False(SerialPortHelper.GetSerialPort(CardTerminalType.CONNECT2T, 0).Found);
+        }
+
+        [Fact]
+        public void OnlyABaxiSendErrorAsksForANewPortUntilTheConnectionIsClosed()
+        {
+            var baxi = BaxiCardTerminalProvider.GetSingleton();
+
+            baxi.OnError(null, new BaxiErrorEventArgs { ErrorCode = 7009, ErrorString = "No response from terminal" });
+            Assert.False(baxi.GetStatus().ErrorOccurrence.HasOccurred);
+
+            baxi.OnError(null, new BaxiErrorEventArgs { ErrorCode = 2011, ErrorString = "Error when sending message" });
+            Assert.True(baxi.GetStatus().ErrorOccurrence.HasOccurred);
+            Assert.Equal(2011, baxi.GetStatus().ErrorOccurrence.ErrorCode);
+
+            Assert.True(baxi.CloseConnection(true));
+            Assert.False(baxi.GetStatus().ErrorOccurrence.HasOccurred);
         }
     }
 }
