@@ -33,6 +33,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             Bambora.Connect2T.Connection.DialogPause = TimeSpan.Zero;
         }
 
+        /// <summary>Runs the static constructor, which prepares the settings once.</summary>
         public static void Prepare()
         {
         }
