@@ -24,13 +24,12 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         public bool Cancel() => _client.CancelTransaction().IsCancelled;
 
         /// <summary>The settle of Verktyg → Gör dagsavslut, with the hash made as the window makes it.</summary>
-        public int Settle()
+        public int Settle(DateTime now)
         {
             // The README starts the window with LANG=sv_SE.UTF-8.
             Thread.CurrentThread.CurrentCulture = new CultureInfo("sv-SE");
             var hashKey1 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey1, "=", CardTerminalType.HOST2T);
             var hashKey2 = IniFile.GetValue(ConfigurationHost2tConstants.PropertyNameHashKey2, "=", CardTerminalType.HOST2T);
-            var now = DateTime.Now;
             return _client.ExecuteTransaction("0", 0, now, 3, Hash.GetValidHash(now.ToString(), hashKey1, hashKey2)).TransactionResultAsInt;
         }
     }
@@ -68,7 +67,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             {
                 Terminal.PromptPause = TimeSpan.Zero;
             }
-            Assert.Equal(1, _cashier.Settle());
+            Assert.Equal(1, _cashier.Settle(Terminals.NextCreatedAt()));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
 
         private CardTerminalTransaction Run(TransactionType type = TransactionType.Purchase)
         {
-            var createdAt = DateTime.Now;
+            var createdAt = Terminals.NextCreatedAt();
             return _provider.ExecuteTransaction("c1", 4200, createdAt, type, Terminals.HashOf(createdAt), null);
         }
 
@@ -54,6 +54,18 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             Assert.Equal(TerminalTransactionResult.Failed, declined.TransactionResult);
             Assert.Equal(TerminalTransactionResult.Error, busy.TransactionResult);
             Assert.Equal(7101, busy.ErrorCode);
+        }
+
+        [Fact]
+        public void RepeatWithinTheSignedSecondIsRefused()
+        {
+            var createdAt = Terminals.NextCreatedAt();
+            var second = createdAt.AddTicks(-(createdAt.Ticks % TimeSpan.TicksPerSecond));
+            var first = _provider.ExecuteTransaction("c2", 4200, second.AddMilliseconds(100), TransactionType.Purchase, Terminals.HashOf(second), null);
+            var repeat = _provider.ExecuteTransaction("c2", 4200, second.AddMilliseconds(600), TransactionType.Purchase, Terminals.HashOf(second), null);
+
+            Assert.Equal(TerminalTransactionResult.Succeeded, first.TransactionResult);
+            Assert.Equal(1999, repeat.ErrorCode);
         }
 
         [Fact]

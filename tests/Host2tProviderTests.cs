@@ -21,7 +21,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
 
         private CardTerminalTransaction Run(TransactionType type, int amount = 12550)
         {
-            var createdAt = DateTime.Now;
+            var createdAt = Terminals.NextCreatedAt();
             return _provider.ExecuteTransaction("t1", amount, createdAt, type, Terminals.HashOf(createdAt), null);
         }
 
@@ -37,16 +37,48 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         }
 
         [Fact]
-        public void WrongHashAndStaleCreatedAtAreRefused()
+        public void WrongHashStaleCreatedAtAndARepeatWithinTheSignedSecondAreRefused()
         {
-            var wrongHash = _provider.ExecuteTransaction("t2", 100, DateTime.Now, TransactionType.Purchase, "0123", null);
+            var wrongHash = _provider.ExecuteTransaction("t2", 100, Terminals.NextCreatedAt(), TransactionType.Purchase, "0123", null);
             var stale = DateTime.Now.AddDays(-1);
             var staleCall = _provider.ExecuteTransaction("t3", 100, stale, TransactionType.Purchase, Terminals.HashOf(stale), null);
+            var createdAt = Terminals.NextCreatedAt();
+            var second = createdAt.AddTicks(-(createdAt.Ticks % TimeSpan.TicksPerSecond));
+            var first = _provider.ExecuteTransaction("t4", 100, second.AddMilliseconds(100), TransactionType.Purchase, Terminals.HashOf(second), null);
+            var repeat = _provider.ExecuteTransaction("t4", 100, second.AddMilliseconds(600), TransactionType.Purchase, Terminals.HashOf(second), null);
 
             Assert.Equal(1999, wrongHash.ErrorCode);
             Assert.Equal("Hash value is invalid.", wrongHash.ErrorMessage);
             Assert.Equal(1999, staleCall.ErrorCode);
             Assert.Equal("CreatedAt is not later than last valid call datetime.", staleCall.ErrorMessage);
+            Assert.Equal(TerminalTransactionResult.Succeeded, first.TransactionResult);
+            Assert.Equal("CreatedAt is not later than last valid call datetime.", repeat.ErrorMessage);
+        }
+
+        [Fact]
+        public void CancelIsRefusedWhileNoTerminalIsStarted()
+        {
+            // A new provider finds no terminal on its configured port here until its first call searches.
+            _provider.CloseConnection(false);
+
+            Assert.False(Host2tCardTerminalProvider.GetSingleton().CancelTransaction());
+        }
+
+        [Fact]
+        public void TerminalThatStaysOutOfStateEndsTheCallAfterOneSearch()
+        {
+            Terminal.OutOfState = true;
+            try
+            {
+                var transaction = Run(TransactionType.Purchase);
+
+                Assert.Equal(2000, transaction.ErrorCode);
+                Assert.Equal(TerminalTransactionResult.Error, transaction.TransactionResult);
+            }
+            finally
+            {
+                Terminal.OutOfState = false;
+            }
         }
 
         [Fact]

@@ -131,5 +131,15 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             Assert.True(baxi.CloseConnection(true));
             Assert.False(baxi.GetStatus().ErrorOccurrence.HasOccurred);
         }
+
+        [Fact]
+        public void BaxiCancelBeforeAnyTerminalOpensOneAndHearsItsAnswer()
+        {
+            BaxiCardTerminalProvider.GetSingleton().CloseConnection(true);
+            var baxi = BaxiCardTerminalProvider.GetSingleton();
+
+            Assert.True(baxi.CancelTransaction());
+            Terminals.WaitFor(() => baxi.GetEventHistory().EventHistory.Any(e => e.eventType == "OnLocalMode"));
+        }
     }
 }

@@ -50,7 +50,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
 
         internal ExecuteTransactionResponse Run(int type, int amount)
         {
-            var createdAt = DateTime.Now;
+            var createdAt = Terminals.NextCreatedAt();
             return _service.ExecuteTransaction("s1", amount, createdAt, type, Terminals.HashOf(createdAt), null);
         }
 

@@ -38,6 +38,23 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         {
         }
 
+        private static DateTime _lastCreatedAt;
+
+        /// <summary>
+        /// A till's createdAt: the time now, once the second of the one before has passed, since the
+        /// hash signs whole seconds and a second call within one of them counts as a repeat.
+        /// </summary>
+        public static DateTime NextCreatedAt()
+        {
+            var now = DateTime.Now;
+            while (now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond)) <= _lastCreatedAt)
+            {
+                Thread.Sleep(50);
+                now = DateTime.Now;
+            }
+            return _lastCreatedAt = now;
+        }
+
         /// <summary>The hash that a till sends: createdAt written in the sv-SE culture, hashed with both keys.</summary>
         public static string HashOf(DateTime createdAt)
         {

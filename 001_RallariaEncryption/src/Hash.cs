@@ -8,7 +8,7 @@ namespace Rallaria.Encryption
     {
         public static string GetValidHash(string valueToHash, string key1, string key2)
         {
-            MD5 md5 = MD5.Create();
+            using MD5 md5 = MD5.Create();
 
             return GetHash(
                 hashAlgoritm: md5,

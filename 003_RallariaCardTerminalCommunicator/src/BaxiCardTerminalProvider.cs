@@ -295,11 +295,6 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
                 Log.Error("Cancellation can not proceed since the terminal is not ready for a transaction.");
                 return false;
             }
-            // _terminalReady works as a busy flag. After any result other than Failure it stays
-            // false until OnTerminalReady sets it back; only the Failure branch below resets it
-            // here.
-            _terminalReady = false;
-
             int admcode = (int)Administration_AdmCode.CancellationRequest;
             // result stays 0 when Administration throws, so an exception takes the same Failure
             // path as a refused request.
@@ -308,7 +303,14 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
             try
             {
                 var param = new AdministrationArgs { AdmCode = admcode, OperID = _operatorId };
-                result = CardTerminal.Administration(param);
+                // Taken before the busy flag is set, since InitTerminal opens a new terminal only
+                // while the flag is true.
+                var cardTerminal = CardTerminal;
+                // _terminalReady works as a busy flag. After any result other than Failure it stays
+                // false until OnTerminalReady sets it back; only the Failure branch below resets it
+                // here.
+                _terminalReady = false;
+                result = cardTerminal.Administration(param);
             }
             catch (Exception exception)
             {

@@ -23,6 +23,8 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
     public class Connect2TCardTerminalProvider : CardTerminalProviderBase
     {
         private static Connect2TCardTerminalProvider _connect2TCardTerminalProvider;
+        private static readonly object padlockProvider = new object();
+        private readonly object _padlockTransaction = new object();
 
         private DateTime _lastOnLocalModeEvent = DateTime.MinValue;
         private string _noPollingUsed = "no polling is used by this provider";
@@ -64,9 +66,15 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 return _connect2TCardTerminalProvider;
             }
 
-            // CompareExchange stores the new instance only if the field is still null, so
-            // concurrent first callers all return the same stored instance.
-            Interlocked.CompareExchange(ref _connect2TCardTerminalProvider, new Connect2TCardTerminalProvider(), null);
+            // Only one thread builds the provider while the others wait for it, so no discarded
+            // instance keeps a terminal connection open.
+            lock (padlockProvider)
+            {
+                if (_connect2TCardTerminalProvider == null)
+                {
+                    _connect2TCardTerminalProvider = new Connect2TCardTerminalProvider();
+                }
+            }
 
             return _connect2TCardTerminalProvider;
         }
@@ -187,12 +195,11 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 terminalIsPaired = ConnectToTerminal(serialPortToTryFirst);
             }
 
-            // After the extra full scans, _cardTerminal is disposed and left null, and
+            // When the extra full scans fail too, _cardTerminal is disposed and left null, and
             // _lastNewTransaction stays at MinValue. ExecuteTransaction reconnects on its first
             // call.
-            if (!terminalIsPaired)
+            if (!terminalIsPaired && !ContinueReInit(2))
             {
-                ContinueReInit(2);
                 _cardTerminal?.Dispose();
                 _cardTerminal = null;
                 return;
@@ -200,7 +207,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             _lastNewTransaction = DateTime.Now;
         }
 
-        private void ContinueReInit(int times = 2)
+        private bool ContinueReInit(int times = 2)
         {
             var terminalIsPaired = false;
             // Each pass is a full scan of every port, and the loop stops at the first pass that
@@ -218,6 +225,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             {
                 Log.InfoFormat($"ContinueReInit: Tried to ReInit {times} number of times without success.");
             }
+            return terminalIsPaired;
         }
 
         /// <summary>
@@ -816,13 +824,16 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         {
             // Only one transaction may run at a time. A second call returns TransactionIsOngoing
             // without touching the flag, and the finally below clears it on every other exit,
-            // including the early returns.
-            if (_inTransaction)
+            // including the early returns. The lock makes the check and the set one step.
+            lock (_padlockTransaction)
             {
-                return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.TransactionIsOngoing, "Ongoing Transaction", CardTerminalTransaction.TerminalTransactionResult.Error);
-            }
+                if (_inTransaction)
+                {
+                    return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.TransactionIsOngoing, "Ongoing Transaction", CardTerminalTransaction.TerminalTransactionResult.Error);
+                }
 
-            _inTransaction = true;
+                _inTransaction = true;
+            }
 
             try
             {
@@ -860,10 +871,10 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 var lastValidCall = GetLastValidCallDateTime();
                 
                 // Equal timestamps are refused as well as older ones. The stored value is written
-                // in the sv-SE general format, which keeps whole seconds only. After a call at
-                // 10:15:00.500 the file holds 10:15:00, so a new call at 10:15:00.200 still passes
-                // this check.
-                if (DateTime.Compare(createdAt, lastValidCall) <= 0)
+                // in the sv-SE general format, which keeps whole seconds only, as the hash does, so
+                // createdAt is compared by its whole second. After a call at 10:15:00.500 the file
+                // holds 10:15:00, and a new call at 10:15:00.200 or 10:15:00.900 is refused.
+                if (DateTime.Compare(createdAt.AddTicks(-(createdAt.Ticks % TimeSpan.TicksPerSecond)), lastValidCall) <= 0)
                 {                    
                     var warnString = "CreatedAt is not later than last valid call datetime.";
                     Log.ErrorFormat(warnString);
@@ -1044,7 +1055,8 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 
             // The wait comes from SecondsToWaitForResponseFromTerminal, default 5 seconds, which
             // is written to the ini file if missing. When the timer fires, CancelPingTask cancels
-            // the ping task and readyTask.Result throws.
+            // the ping task and readyTask.Result throws. The source is disposed after the wait, so
+            // its timer cannot cancel a later ping.
             var cancellationTokenSource = new CancellationTokenSource((TimeSpan.FromSeconds( GetIntValueFromIniFile("SecondsToWaitForResponseFromTerminal", "5"))));
             var cancellationToken = cancellationTokenSource.Token;
             cancellationToken.ThrowIfCancellationRequested();
@@ -1063,16 +1075,18 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             }
             catch (AggregateException e)
             {
-                // On timeout the connection reference is dropped, so the next ExecuteTransaction
-                // or ResetTerminal reconnects through ReInitTerminal. Other AggregateExceptions
-                // just return false and keep the connection.
+                // On timeout the connection is disposed, which releases its port, and dropped, so
+                // the next ExecuteTransaction or ResetTerminal reconnects through ReInitTerminal.
+                // Other AggregateExceptions just return false and keep the connection.
                 if (e.InnerException != null && e.InnerException.Message.ToLower().Contains("a task was canceled"))
                 {
                     terminalReady = false;
+                    _cardTerminal?.Dispose();
                     _cardTerminal = null;
                 }
             }
 
+            cancellationTokenSource.Dispose();
             return terminalReady;
         }
 
@@ -1203,7 +1217,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         public override bool CancelTransaction()
         {
             // Only sends the cancel. The waiting ExecuteTransaction finishes when a CancelResponse
-            // with Cancelled arrives. The method returns true even when sending failed, including
+            // with Cancelled arrives. The method returns false when sending failed, including
             // when no connection exists.
             try
             {
@@ -1219,6 +1233,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             catch (Exception ex)
             {
                 Log.ErrorFormat("Could not CancelRequest in Connect2tProvider. Ex: {0}.", ex.Message);
+                return false;
             }
 
             return true;

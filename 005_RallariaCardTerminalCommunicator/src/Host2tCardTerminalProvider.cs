@@ -21,6 +21,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
     {
         #region Singleton
         private static Host2tCardTerminalProvider _host2tCardTerminalProvider;
+        private static readonly object padlockProvider = new object();
 
         public static Host2tCardTerminalProvider GetSingleton()
         {
@@ -29,10 +30,15 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 return _host2tCardTerminalProvider;
             }
 
-            var singelton = new Host2tCardTerminalProvider();
-            // Only the first instance stored is kept and returned, even if two threads build one
-            // at the same time.
-            Interlocked.CompareExchange(ref _host2tCardTerminalProvider, singelton, null);
+            // Only one thread builds the provider while the others wait for it, so no discarded
+            // instance keeps a terminal's port open.
+            lock (padlockProvider)
+            {
+                if (_host2tCardTerminalProvider == null)
+                {
+                    _host2tCardTerminalProvider = new Host2tCardTerminalProvider();
+                }
+            }
             return _host2tCardTerminalProvider;
         }
 
@@ -88,6 +94,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
         private TimeSpan __maxAllowedSpanSinceTransactionCreated = new TimeSpan(0, 5, 0);
 
         private bool _inTransaction;
+        private bool _retryingAfterReInit;
         private bool _printReceipt;
         private Uri _receiptUrl;
 
@@ -417,9 +424,10 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             AddEventHistory("ExecuteTransaction", info, LogLevel.Info, true);
 
             DateTime lastValidCallDateTime = GetLastValidCallDateTime();
-            // createdAt must be strictly later than the stored value. An equal time counts as a
-            // repeat and is rejected with the HashInvalid code.
-            if (DateTime.Compare(createdAt, lastValidCallDateTime) <= 0)
+            // The hash signs createdAt in whole seconds, and the stored value keeps whole seconds,
+            // so createdAt's second must be strictly later than the stored one. A call within the
+            // same second counts as a repeat and is rejected with the HashInvalid code.
+            if (DateTime.Compare(createdAt.AddTicks(-(createdAt.Ticks % TimeSpan.TicksPerSecond)), lastValidCallDateTime) <= 0)
             {
                 string errorMessage = "CreatedAt is not later than last valid call datetime.";
                 _log.ErrorFormat(errorMessage);
@@ -449,6 +457,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             }
 
             CardTerminalTransaction transaction = null;
+            bool retriedAfterReInit = false;
 
             try
             {
@@ -481,7 +490,9 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 }
                 
             }
-            catch (ObjectStateException opEx)
+            // Only the first call reinits. In the retry, the exception goes to the general handler
+            // below, so a terminal that stays unusable ends the call instead of searching again.
+            catch (ObjectStateException opEx) when (!_retryingAfterReInit)
             {
                 LogTerminalObjectHash();
                 UpdateLocallyStoredText(
@@ -494,6 +505,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 // time check only because the last valid call time is written after this catch
                 // block, not before the switch.
                 transaction = ReInitTerminal(transactionId, amount, createdAt, transactionType, hash);
+                retriedAfterReInit = true;
             }
             catch (Exception ex)
             {
@@ -521,7 +533,11 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
 
             _inTransaction = false;
             
-            DoMandatorySettleIfRequired(transaction);
+            // The retry after a reinit has already run any settle its result required.
+            if (!retriedAfterReInit)
+            {
+                DoMandatorySettleIfRequired(transaction);
+            }
             UpdateLocallyStoredText("Terminalen är redo för ny transaktion", false, true);
 
              _log.Info("ExecuteTransaction DONE.");
@@ -598,7 +614,16 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             if (transaction.ErrorCode == 6)
             {
                 Log.Info("Settle required");
-                _cardTerminal.Settle(settleResult);
+                try
+                {
+                    _cardTerminal.Settle(settleResult);
+                }
+                catch (Exception ex)
+                {
+                    // The transaction's own result still reaches the caller.
+                    Log.ErrorFormat("Failed to execute required settle. Error: {0}", ex.ToString());
+                    return;
+                }
                 Log.InfoFormat("Settle finished. Result: {0}", settleResult.ResponseCode);
 
                 // If the settle is approved, the transaction keeps its X6 error result and code 6.
@@ -622,6 +647,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             try
             {
                 InitTerminal();
+                _retryingAfterReInit = true;
                 transaction = ExecuteTransaction(transactionId, amount, createdAt, transactionType, hash, "");
             }
             catch(Host2tTerminalNotFoundException ex)
@@ -640,6 +666,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 _lastOnLocalModeEvent = DateTime.Now;
                 transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Error;
             }
+            _retryingAfterReInit = false;
 
             LogTerminalObjectHash();
             return transaction;
@@ -907,7 +934,9 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             LogTerminalObjectHash();
             // Counts every call, including those rejected below.
             this.cancelCounter++;
-            if (!_inTransaction)
+            // Init also sets the flag, and leaves no terminal when the port is missing or fails to
+            // start, so there is then nothing to cancel.
+            if (!_inTransaction || _cardTerminal == null)
             {
                 Log.InfoFormat("Cancelled failed since not in transaction. TransactionId {0}", this.cancelCounter.ToString());
                 return false;

@@ -83,6 +83,9 @@ namespace Samport.Position
         /// <summary>When set, the next sale, refund or settle answers with this code instead of "00".</summary>
         public static string NextResponseCode;
 
+        /// <summary>While set, sales, refunds and settles fail with ObjectStateException, though a status request still answers.</summary>
+        public static bool OutOfState;
+
         private static int _sales;
         private static int _refunds;
         private static int _receiptNumber;
@@ -113,7 +116,7 @@ namespace Samport.Position
 
         public void Status(StatusResult result, StatusArguments arguments)
         {
-            EnsureStarted();
+            EnsureStarted(false);
             result.ResponseCode = "00";
         }
 
@@ -199,9 +202,9 @@ namespace Samport.Position
             return Interlocked.Exchange(ref NextResponseCode, null) ?? "00";
         }
 
-        private void EnsureStarted()
+        private void EnsureStarted(bool forTransaction = true)
         {
-            if (!_started)
+            if (!_started || (forTransaction && OutOfState))
             {
                 throw new ObjectStateException("The terminal is not started.");
             }

@@ -538,6 +538,8 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
         private void backgroundWorkerCardTerminalPolling_DoWork(object sender, DoWorkEventArgs e)
         {
             var status = string.Empty;
+            // A transaction or local mode event later than the previous poll's start is new.
+            var previousPoll = DateTime.Now;
 
             while (true) // the loop is left when the service does not respond
             {
@@ -550,6 +552,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                     }
 
                     DataContract.GetCardTerminalStatusResponse response;
+                    var pollStart = DateTime.Now;
 
                     try
                     {
@@ -602,7 +605,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                     //Window should be showed if there has been a new transaction since last check
                     if (response.LastNewTransaction >= response.LastOnLocalModeEvent)
                     {
-                        if (response.LastNewTransaction > DateTime.Now.AddMilliseconds(-(TimespanSerialPortTestAfterOpenInMilliseconds)))
+                        if (response.LastNewTransaction > previousPoll)
                         {
                             if (response.ErrorOccurrence.ErrorCode != 2011 && response.ErrorOccurrence.ErrorCode != 7101 && response.ErrorOccurrence.ErrorCode != 7103 && response.ErrorOccurrence.ErrorCode != 7104)
                             {
@@ -619,7 +622,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                     //Window should be hidden if there has been a new OnLocalMode event since last check
                     if (response.LastNewTransaction < response.LastOnLocalModeEvent)
                     {
-                        if (response.LastOnLocalModeEvent > DateTime.Now.AddMilliseconds(-(TimespanSerialPortTestAfterOpenInMilliseconds)))
+                        if (response.LastOnLocalModeEvent > previousPoll)
                         {
                             _log.Info("New OnLocalMode. Hide window.");
                             windowsVisibility = WindowsVisibility.Hide;
@@ -628,7 +631,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
                     if (windowsVisibility != WindowsVisibility.Unchanged)
                     {
-                        this._log.InfoFormat("Show window : {0}, LastNewTransaction: {1}, LastOnLocalModeEvent: {2}, Later than second: {3} ", windowsVisibility.ToString(), response.LastNewTransaction.ToString(), response.LastOnLocalModeEvent.ToString(), DateTime.Now.AddMilliseconds(-(TimespanSerialPortTestAfterOpenInMilliseconds)).ToString());
+                        this._log.InfoFormat("Show window : {0}, LastNewTransaction: {1}, LastOnLocalModeEvent: {2}, Later than previous poll: {3} ", windowsVisibility.ToString(), response.LastNewTransaction.ToString(), response.LastOnLocalModeEvent.ToString(), previousPoll.ToString());
 
                         if (this.InvokeRequired)
                         {
@@ -639,6 +642,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                             ShowWindow(windowsVisibility == WindowsVisibility.Show);
                         }
                     }
+                    previousPoll = pollStart;
 
                     if (response.BankAuthorizationCodeRequired && !_requireBankAuthorizationCodePopupIsShown && this.InvokeRequired)
                     {
@@ -1126,7 +1130,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
             if (currentVersion == null)
             {
-                return true;
+                return false;
             }
 
             Version installedVersionNumber = GetInstalledVersionOfApplication();
@@ -1153,7 +1157,8 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
         {
             AutomaticApplicationUpdate(true);
 
-            if (_updateIsActive)
+            // The application is closing when an update was started above.
+            if (_updateIsActive || _closeApplication)
             {
                 return;
             }
@@ -1486,13 +1491,23 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
             DialogResult dialogResult = form.ShowDialog();
             value = textBox.Text;
+            form.Dispose();
             return dialogResult;
         }
 
         protected void ExecuteSettle(object threadSettle)
         {
             ThreadSettle settle = threadSettle as ThreadSettle;
-            _webServiceClient.ExecuteTransaction("0", 0, settle.Now, 3, settle.Hash);
+            try
+            {
+                _webServiceClient.ExecuteTransaction("0", 0, settle.Now, 3, settle.Hash);
+            }
+            catch (CommunicationException)
+            {
+                // A missing endpoint or a fault too. Uncaught on this thread, it would end the
+                // application.
+                Invoke(_setLabelCardTerminalTextDelegate, Resource.TerminalNotAvailable);
+            }
         }
 
         private string GetValueFromFile(string key, string defaultValue = "", bool createDefaultValueFromGuid = false)
