@@ -1036,13 +1036,15 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
                 return;
             }
 
+            // Asked before the check is marked active, so a service that does not answer leaves no
+            // check marked active for good.
+            string providerName = _webServiceClient.GetCardTerminalProviderInfo().ProviderName;
             _updateIsActive = true;
 
             bool startUpdate = false;
 
             // Obtain info about new version
             Uri url = new Uri(System.Configuration.ConfigurationManager.AppSettings[ConfigurationPropertyNameVersionXmlUrl]);
-            string providerName = _webServiceClient.GetCardTerminalProviderInfo().ProviderName;
 
             ApplicationVersion versionInfo;
 
