@@ -10,13 +10,13 @@ namespace Rallaria.CardTerminalCommunicator.Service
         /// Maps each model event to a contract item in the same order; a null EventHistory makes
         /// Select throw, and an empty one gives an empty list.
         /// </summary>
-        public static GetCardTerminalEventHistoryResponse ConvertToGetCardTerminalEventHistoryResponseResponse(this CardTerminalEventHistory cardTerminalStatus)
+        public static GetCardTerminalEventHistoryResponse ConvertToGetCardTerminalEventHistoryResponse(this CardTerminalEventHistory cardTerminalEventHistory)
         {
-            var getCardTerminalEventHistoryResponse = new GetCardTerminalEventHistoryResponse
+            return new GetCardTerminalEventHistoryResponse
             {
-                Status = cardTerminalStatus.Status,
-                TextOnScreen = cardTerminalStatus.TextOnScreen,
-                EventHistory = cardTerminalStatus.EventHistory
+                Status = cardTerminalEventHistory.Status,
+                TextOnScreen = cardTerminalEventHistory.TextOnScreen,
+                EventHistory = cardTerminalEventHistory.EventHistory
                 .Select(modelItem => new DataContract.EventHistoryItem
                 {
                     eventTime = modelItem.eventTime,
@@ -27,8 +27,6 @@ namespace Rallaria.CardTerminalCommunicator.Service
                 .ToList(),
                 Success = 1
             };
-
-            return getCardTerminalEventHistoryResponse;
         }
     }
 }

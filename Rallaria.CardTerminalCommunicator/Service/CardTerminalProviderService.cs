@@ -78,7 +78,7 @@ namespace Rallaria.CardTerminalCommunicator.Service
 
         public GetCardTerminalEventHistoryResponse GetCardTerminalEventHistory()
         {
-            return _cardTerminalProvider.GetEventHistory().ConvertToGetCardTerminalEventHistoryResponseResponse();
+            return _cardTerminalProvider.GetEventHistory().ConvertToGetCardTerminalEventHistoryResponse();
         }
 
         /// <summary>

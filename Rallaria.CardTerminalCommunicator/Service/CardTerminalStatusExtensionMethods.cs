@@ -10,7 +10,7 @@ namespace Rallaria.CardTerminalCommunicator.Service
         /// </summary>
         public static GetCardTerminalStatusResponse ConvertToGetCardTerminalStatusResponse(this CardTerminalStatus cardTerminalStatus)
         {
-            var getCardTerminalStatusResponse = new GetCardTerminalStatusResponse
+            return new GetCardTerminalStatusResponse
             {
                 Status = cardTerminalStatus.Status,
                 TextOnScreen = cardTerminalStatus.TextOnScreen,
@@ -28,8 +28,6 @@ namespace Rallaria.CardTerminalCommunicator.Service
                 },
                 Success = 1
             };
-
-            return getCardTerminalStatusResponse;
         }
     }
 }

@@ -13,7 +13,7 @@ namespace Rallaria.CardTerminalCommunicator.Service
         /// </summary>
         public static ExecuteTransactionResponse ConvertToExecuteTransactionResponse(this CardTerminalTransaction transaction)
         {
-            var executeTransactionResponse = new ExecuteTransactionResponse
+            return new ExecuteTransactionResponse
             {
                 Id = String.IsNullOrEmpty(transaction.Id) ? String.Empty : transaction.Id,
                 AccountType = String.IsNullOrEmpty(transaction.AccountType) ? String.Empty : transaction.AccountType,
@@ -56,9 +56,6 @@ namespace Rallaria.CardTerminalCommunicator.Service
                 PinUsed = transaction.PinUsed ? 1 : 0,
                 Success = 1
             };
-
-
-            return executeTransactionResponse;
         }
     }
 }
