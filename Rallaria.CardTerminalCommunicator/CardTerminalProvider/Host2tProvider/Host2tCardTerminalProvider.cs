@@ -5,7 +5,6 @@ using System.IO;
 using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using Common.Logging;
 using Samport.Position;
@@ -91,7 +90,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
         private DateTime _lastNewTransaction = DateTime.MinValue;
         private string _noPollingUsed = "no polling is used by this provider";
         private TimeSpan _minimumTimeBetweenTransaction = new TimeSpan(0, 0, 2);
-        private TimeSpan __maxAllowedSpanSinceTransactionCreated = new TimeSpan(0, 5, 0);
+        private TimeSpan _maxAllowedSpanSinceTransactionCreated = new TimeSpan(0, 5, 0);
 
         private bool _inTransaction;
         private bool _retryingAfterReInit;
@@ -374,10 +373,8 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             {
                 text = CharacterReplacements.Replacements[text];
             }
-            var sb = new StringBuilder(String.Format("{0}", text));
-
             // The history keeps the terminal's own text, before the Swedish hints are appended.
-            AddEventHistory("OnDisplayCallback", sb.ToString(), LogLevel.Info, true);
+            AddEventHistory("OnDisplayCallback", text, LogLevel.Info, true);
 
             UpdateTextWithCustomText(ref text);
             UpdateLocallyStoredText(text, false, true); //False since it does not contain xml. This method is done for the RallariaWinForm app.
@@ -515,9 +512,8 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                 _inTransaction = false;
                 _lastOnLocalModeEvent = DateTime.Now;
                 SetLastValidCallDateTime(createdAt);
-                // 2000 is the value of ErrorCode.ExecutionError.
                 return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType,
-                                              2000, ex.ToString());
+                                              (int)ErrorCode.ExecutionError, ex.ToString());
             }
 
             // Written once the call has reached the terminal or failed there, so the same
@@ -566,7 +562,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
                     SetLastValidCallDateTime(lastValidCallDateTime);
                     return lastValidCallDateTime;
                 }
-                lastValidCallDateTime = Convert.ToDateTime(result);
+                lastValidCallDateTime = result;
             }
             return lastValidCallDateTime;
         }
@@ -677,9 +673,9 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
             var result = new SaleResult();
             var parameters = new SaleArguments { Amount = amount, Vat = 0, DirectCapture = false, ReceiptFlag = false };
 
-            Log.InfoFormat("Before sale call to terminal. TransactionId {0}", transactionId.ToString());
+            Log.InfoFormat("Before sale call to terminal. TransactionId {0}", transactionId);
             _cardTerminal.Sale(result, parameters);
-            Log.InfoFormat("After sale call to terminal. TransactionId {0}", transactionId.ToString());
+            Log.InfoFormat("After sale call to terminal. TransactionId {0}", transactionId);
             Log.InfoFormat("Sales result; ResponseCode: {0} ", result.ResponseCode);
 
             // AmountInOre on the result comes from the terminal's answer, not from the requested
@@ -745,8 +741,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Host2tProvider
 
         private CardTerminalTransaction CreateTransactionResultRefund(RefundResult refundResult)
         {
-            var transactionResult = CreateTransactionResultGeneral(refundResult);
-            return transactionResult;
+            return CreateTransactionResultGeneral(refundResult);
         }
 
         private CardTerminalTransaction CreateTransactionResultSale(SaleResult saleResult)
