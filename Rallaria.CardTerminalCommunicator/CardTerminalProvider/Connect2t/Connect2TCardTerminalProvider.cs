@@ -737,7 +737,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             }
             else
             {
-                lastValidCallDateTime = Convert.ToDateTime(lastValidCallDateTimeFromFile);
+                lastValidCallDateTime = lastValidCallDateTimeFromFile;
             }
 
             return lastValidCallDateTime;
@@ -745,9 +745,9 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
 
         private void SetLastValidCallDateTime(DateTime validCallDateTime)
         {
-            var enCulture = new CultureInfo("sv-SE");
+            var customCulture = new CultureInfo("sv-SE");
             SettingsHelper.UpdateSetting(SettingsFilePath, ConfigurationHost2tConstants.PropertyNameLastValidCallDateTime,
-                       validCallDateTime.ToString(enCulture), ConfigurationHost2tConstants.PopertyValueSeparator);
+                       validCallDateTime.ToString(customCulture), ConfigurationHost2tConstants.PopertyValueSeparator);
         }
 
         /// <summary>
@@ -757,7 +757,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         private CardTerminalTransaction CreateEmptyTransaction(string transactionId, int amount, DateTime createdAt, CardTerminalTransaction.TransactionType transactionType, int errorCode, string message,
             CardTerminalTransaction.TerminalTransactionResult transactionResult = CardTerminalTransaction.TerminalTransactionResult.Error)
         {
-            var response = new CardTerminalTransaction
+            return new CardTerminalTransaction
             {
                 AmountInOre = amount,
                 CompleteAnswer = "",
@@ -778,7 +778,6 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 TruncatedPan = "",
                 Type = transactionType
             };
-            return response;
         }
 
         /// <summary>
@@ -892,8 +891,8 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 // The hash is validated against createdAt rendered in the sv-SE general format, so
                 // the caller must hash the same text. Changing this culture changes both the
                 // validated string and the format SetLastValidCallDateTime stores.
-                var enCulture = new CultureInfo("sv-SE");
-                var dateFormated = createdAt.ToString(enCulture);
+                var customCulture = new CultureInfo("sv-SE");
+                var dateFormated = createdAt.ToString(customCulture);
                 // An empty hash fails without calling ValidateHash. Both the timestamp failure and
                 // the hash failure return HashInvalid.
                 if (string.IsNullOrEmpty(hash) || (ValidateHash(dateFormated, hash, connect2TKey1, connect2TKey2) == false))
@@ -907,7 +906,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 //Start processing transaction.
                 _terminalTaskCompletionSource = new TaskCompletionSource<CardTerminalTransaction>();
 
-                var terminalHookupResultTask = _terminalTaskCompletionSource.Task;
+                var transactionResultTask = _terminalTaskCompletionSource.Task;
 
                 switch (transactionType)
                 {
@@ -991,7 +990,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 // _terminalTaskCompletionSource through InternalSetResult. If the task was
                 // canceled instead, Result throws an AggregateException, and the catch below turns
                 // it into an UnexpectedError result.
-                var transactionResult = terminalHookupResultTask.Result;
+                var transactionResult = transactionResultTask.Result;
                 // Error code 6 is what ResponseWasApproved sets for SettlementRequired. A settle
                 // is sent and awaited on a fresh completion source, but the value returned is
                 // still the original failure, so the caller has to send the sale again after the
@@ -1030,7 +1029,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             return CreateEmptyTransaction(transactionId, amount, createdAt, transactionType, (int)ErrorCode.UnexpectedError, "Unexpected error", CardTerminalTransaction.TerminalTransactionResult.Error);
         }
 
-        private new void UpdateText(string newText, bool clearPreviousText = false)
+        private void UpdateText(string newText, bool clearPreviousText = false)
         {
             base.UpdateLocallyStoredText(newText, clearPreviousText, logToFile);
         }
@@ -1097,7 +1096,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             // 0.
             var transactionType = EnumParser.ParseEnum<CardTerminalTransaction.TransactionType>((transactionResponse.TransactionType ?? 0).ToString());
 
-            var transactionResult = new CardTerminalTransaction
+            return new CardTerminalTransaction
             {
                 Provider = $"Bambora_Connect2T;{VersionHelper.GetInstalledVersionNumber(Assembly.GetEntryAssembly())}",
                 TerminalType = "-",
@@ -1122,8 +1121,6 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 PinUsed = VerificationMessageUsingPin(transactionResponse.VerificationMethod),
                 TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded
             };
-
-            return transactionResult;
         }
 
         /// <summary>
@@ -1148,7 +1145,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
         {
             // TerminalIsReadyForTransaction is always true and Status is the fixed text. The print
             // fields come only from PrintReceipt.
-            var cardTerminalStatus = new CardTerminalStatus
+            return new CardTerminalStatus
             {
                 TextOnScreen = CurrentTextOnTerminalDisplay,
                 Status = _noPollingUsed,
@@ -1158,19 +1155,16 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 PrintReceipt = _printReceipt,
                 ReceiptUrl = _receiptUrl
             };
-
-            return cardTerminalStatus;
         }
 
         public override CardTerminalEventHistory GetEventHistory()
         {
-            var cardTerminalEventHistory = new CardTerminalEventHistory
+            return new CardTerminalEventHistory
             {
                 TextOnScreen = CurrentTextOnTerminalDisplay,
                 Status = _noPollingUsed,
                 EventHistory = base.EventHistory
             };
-            return cardTerminalEventHistory;
         }
 
         /// <summary>
