@@ -185,8 +185,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Base
 
         public virtual CardTerminalProviderInfo GetInfo()
         {
-            CardTerminalProviderInfo ret = new CardTerminalProviderInfo { Id = _id, ProviderName = _providerName, ProviderAssemblyName = _providerAssemblyName, ProviderAssemblyVersion = _providerAssemblyVersion};
-            return ret;
+            return new CardTerminalProviderInfo { Id = _id, ProviderName = _providerName, ProviderAssemblyName = _providerAssemblyName, ProviderAssemblyVersion = _providerAssemblyVersion};
         }
 
         /// <summary>

@@ -150,7 +150,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
         public override CardTerminalStatus GetStatus()
         {
             // Status is the text of _terminalAnswer, "True" or "False".
-            var provStatus = new CardTerminalStatus
+            return new CardTerminalStatus
                                  {
                                      TextOnScreen = CurrentTextOnTerminalDisplay,
                                      Status = _terminalAnswer.ToString(),
@@ -159,7 +159,6 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
                                      ErrorOccurrence = _errorNeedToReinitTerminal,
                                      TerminalIsReadyForTransaction = _terminalReady
                                  };
-            return provStatus;
         }
 
         public override CardTerminalEventHistory GetEventHistory()
@@ -180,7 +179,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider
             }
 
             // Only called for results 0 and 2, so any non-zero value here is a rejection.
-            if (args.Result == 0/*if Financial transaction OK, accumulator updated*/)
+            if (args.Result == (int)OnLocalMode_Response_Result.FinancialTransactionOK)
             {
                 _transaction.TransactionResult = CardTerminalTransaction.TerminalTransactionResult.Succeeded; 
             }
