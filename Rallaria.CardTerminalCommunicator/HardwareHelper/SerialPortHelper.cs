@@ -3,6 +3,7 @@ namespace Rallaria.CardTerminalCommunicator.HardwareHelper
     using BBS.BAXI;
     using Samport.Position;
     using Samport.Position.Host2T;
+    using Rallaria.CardTerminalCommunicator.CardTerminalProvider.BaxiProvider;
     using Rallaria.CardTerminalCommunicator.Constants;
     using System;
     using System.IO.Ports;
@@ -120,11 +121,11 @@ namespace Rallaria.CardTerminalCommunicator.HardwareHelper
                     int rv = ctrl.Administration(
                         new AdministrationArgs()
                         {
-                            AdmCode = 12594,
+                            AdmCode = (int)Administration_AdmCode.CancellationRequest,
                             OperID = "0000"
                         });
 
-                    if (rv == 1)
+                    if (rv == (int)Administration_Response.Success)
                     {
                         ctrl.Dispose();
                         return new FindPortReply() { Found = true, PortNumber = i.Value };
@@ -147,7 +148,7 @@ namespace Rallaria.CardTerminalCommunicator.HardwareHelper
             if (String.IsNullOrEmpty(num) || !Int32.TryParse(num, out i))
                 return null;
 
-            return Convert.ToInt32(num);
+            return i;
         }
     }
 }

@@ -15,13 +15,13 @@ namespace Rallaria.CardTerminalCommunicator.HardwareHelper
             if (String.IsNullOrEmpty(directoryPath))
                 Directory.SetCurrentDirectory(System.AppDomain.CurrentDomain.BaseDirectory);
 
-            var string_type = SettingsHelper.ReadSetting(
+            var typeName = SettingsHelper.ReadSetting(
                 fileName,
                 "CardTerminalType",
-                ConfigurationHost2tConstants.PopertyValueSeparator).Value.ToUpper(); ;
+                ConfigurationHost2tConstants.PopertyValueSeparator).Value.ToUpper();
 
-            if (Enum.IsDefined(typeof(CardTerminalType), string_type))
-                type = (CardTerminalType)Enum.Parse(typeof(CardTerminalType), string_type, true);
+            if (Enum.IsDefined(typeof(CardTerminalType), typeName))
+                type = (CardTerminalType)Enum.Parse(typeof(CardTerminalType), typeName, true);
             else
                 throw new Exception("Terminal provider type setting not found or invalid.");
 
