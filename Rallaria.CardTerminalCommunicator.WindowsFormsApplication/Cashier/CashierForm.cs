@@ -18,6 +18,7 @@ using Rallaria.CardTerminalCommunicator.Constants;
 using Rallaria.CardTerminalCommunicator.UpdateHelper;
 using Ionic.Zip;
 using Rallaria.CardTerminalCommunicator.HardwareHelper;
+using Rallaria.CardTerminalCommunicator.Model;
 using Rallaria.Encryption;
 
 namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
@@ -1197,7 +1198,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
         private bool ApplicationHasBeenUpdatedSinceLastStart(bool setToNotUpdated)
         {
             UpdateReport updateReport = null;
-            string xmlReportPath = Path.Combine(new string[] { UpdateConstants.XmlReportPath });
+            string xmlReportPath = UpdateConstants.XmlReportPath;
 
             try
             {
@@ -1255,7 +1256,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             }
 
             Uri url = new Uri(System.Configuration.ConfigurationManager.AppSettings[ConfigurationPropertyNameUpdaterUrl]);
-            string zipFileName = System.Configuration.ConfigurationManager.AppSettings[ConfigurationPropertyNameUpdaterFileName].ToString();
+            string zipFileName = System.Configuration.ConfigurationManager.AppSettings[ConfigurationPropertyNameUpdaterFileName];
 
             List<DownloadFile> downloadFileList = new List<DownloadFile> { new DownloadFile { Extract = true, Url = url.ToString(), Name = zipFileName } };
 
@@ -1413,8 +1414,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 
             try
             {
-                bool showUpdateWindow = _isFirstAutomaticUpdateCheck;
-                AutomaticApplicationUpdate(showUpdateWindow);
+                AutomaticApplicationUpdate(_isFirstAutomaticUpdateCheck);
             }
             catch (Exception error)
             {
@@ -1502,7 +1502,7 @@ namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
             ThreadSettle settle = threadSettle as ThreadSettle;
             try
             {
-                _webServiceClient.ExecuteTransaction("0", 0, settle.Now, 3, settle.Hash);
+                _webServiceClient.ExecuteTransaction("0", 0, settle.Now, (int)CardTerminalTransaction.TransactionType.Settle, settle.Hash);
             }
             catch (CommunicationException)
             {
