@@ -4,16 +4,16 @@ using System;
 namespace Rallaria.CardTerminalCommunicator.WindowsFormsApplication.Cashier
 {
     /// <summary>
-    /// Дополнительная информация для метода сеток
+    /// Extra data for the settle method, ExecuteSettle, which runs on its own thread.
     /// </summary>
     public class ThreadSettle
     {
         /// <summary>
-        /// Дата и время сеток
+        /// Date and time of the settle.
         /// </summary>
         public DateTime Now { get; set; }
         /// <summary>
-        /// Хэш подтверждения операции
+        /// Hash that confirms the operation.
         /// </summary>
         public string Hash { get; set; }
     }
