@@ -151,7 +151,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
             {
                 string textToRemoveFromStart = "COM";
                 var lengthToParse = resultString.Length - textToRemoveFromStart.Length;
-                parameterToParse = resultString.Substring(3, lengthToParse);
+                parameterToParse = resultString.Substring(textToRemoveFromStart.Length, lengthToParse);
             }
             else
             {
@@ -254,7 +254,7 @@ namespace Rallaria.CardTerminalCommunicator.CardTerminalProvider.Connect2t
                 {
                     string textToRemoveFromStart = "COM";
                     var lengthToParse = item.Length - textToRemoveFromStart.Length;
-                    var serialPortToConnnectOn = item.Substring(3, lengthToParse); //(if specified not "short") representation is COM1.
+                    var serialPortToConnnectOn = item.Substring(textToRemoveFromStart.Length, lengthToParse); //(if specified not "short") representation is COM1.
 
                     UpdateText($"Försöker ansluta till {item}.");
                     Log.InfoFormat($"ReInitTerminal: Tries to connect to {item}.");
