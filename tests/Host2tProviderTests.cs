@@ -114,7 +114,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
 
             Assert.Equal(6, transaction.ErrorCode);
             Assert.Equal("Settlement required", transaction.ErrorMessage);
-            Assert.Equal("Dagsavslut", _provider.GetEventHistory().EventHistory.Last(e => e.eventType == "OnDisplayCallback").details);
+            Assert.Equal("Dagsavslut", _provider.GetEventHistory().EventHistory.ToArray().Last(e => e.eventType == "OnDisplayCallback").details);
         }
     }
 }

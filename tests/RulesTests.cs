@@ -139,7 +139,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
             var baxi = BaxiCardTerminalProvider.GetSingleton();
 
             Assert.True(baxi.CancelTransaction());
-            Terminals.WaitFor(() => baxi.GetEventHistory().EventHistory.Any(e => e.eventType == "OnLocalMode"));
+            Terminals.WaitFor(() => baxi.GetEventHistory().EventHistory.ToArray().Any(e => e.eventType == "OnLocalMode"));
         }
     }
 }
