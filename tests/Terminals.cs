@@ -38,7 +38,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         {
         }
 
-        private static DateTime _lastCreatedAt;
+        private static DateTime _lastCreatedAt = DateTime.Now;
 
         /// <summary>
         /// A till's createdAt: the time now, once the second of the one before has passed, since the
