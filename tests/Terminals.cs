@@ -38,6 +38,7 @@ namespace Rallaria.CardTerminalCommunicator.Tests
         {
         }
 
+        // Starts at the run's start, as a run before may have stored a call in this very second.
         private static DateTime _lastCreatedAt = DateTime.Now;
 
         /// <summary>
